@@ -1153,9 +1153,8 @@ namespace Torrarex.Solitaire.Klondike
                 int lastValidIndex = FindLastNotUndoAction(CardSupply.ActionList.Count - 1, out lastAction);
                 FindLastNotUndoAction(lastValidIndex, out secondLastAction);
 
-                // lastAction or secondLastAction can be null when no qualifying move is found, and
-                // this line dereferences both.
-                if (destPile == lastAction.Ops[0].GetPile(CardOp.eMoveParams.DEST_PILE) &&
+                if (lastAction != null && secondLastAction != null &&
+                    destPile == lastAction.Ops[0].GetPile(CardOp.eMoveParams.DEST_PILE) &&
                     destPile == secondLastAction.Ops[0].GetPile(CardOp.eMoveParams.DEST_PILE))
                 {
                     CompletedIceCastle = true;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Torrarex.CardLogic
 {
     /// <summary>
@@ -8,5 +10,14 @@ namespace Torrarex.CardLogic
         void Reset();
         int GetStartingScore();
         int GetStartingTime();
+        bool IsActionAllowed(CardAction action, bool triggerTips);
+        int GetScoreForAction(CardAction action);
+        int GetMinScore();
+        int GetMaxScore();
+        void OnRunAction(CardAction action, bool undo, bool triggerTips);
+        void OnRunSpecialAction(int tag, bool undo);
+        bool IsGameWon();
+        void OnGameOver(List<CardAction> fullActionList, List<CardAction> collapsedActionList);
+        void Tick(double playedTime);
     }
 }

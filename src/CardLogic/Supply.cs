@@ -31,6 +31,10 @@ namespace Torrarex.CardLogic
         private readonly Dictionary<string, Pile> _piles = new Dictionary<string, Pile>();
         private readonly Dictionary<string, string> _options = new Dictionary<string, string>();
         private readonly List<CardAction> _actionList = new List<CardAction>();
+        // The moves not yet taken back, newest last, each with the change it made to Score.
+        private readonly List<(CardAction Action, int Score)> _undoList = new List<(CardAction, int)>();
+        private double _playedTime;
+        private bool _gameOver;
 
         //-------------------------------------------------------------------------------------------------
         public Supply(string name)
@@ -113,6 +117,8 @@ namespace Torrarex.CardLogic
                 }
             }
             _actionList.Clear();
+            _undoList.Clear();
+            _gameOver = false;
             Authority.Reset();
         }
 
@@ -130,7 +136,95 @@ namespace Torrarex.CardLogic
         {
             Score = Authority.GetStartingScore();
             TimePlayed = 0;
+            _playedTime = 0;
             CurrentTime = Authority.GetStartingTime();
+        }
+
+        /// <summary>
+        /// Plays an action if the authority allows it. A lone UNDO takes back the newest move not
+        /// yet taken back. Returns whether the action ran.
+        /// </summary>
+        virtual public bool RunAction(CardAction action, bool triggerTips = false)
+        {
+            if (!Authority.IsActionAllowed(action, triggerTips))
+            {
+                return false;
+            }
+
+            if (action.IsNoop())
+            {
+                return true;
+            }
+
+            if (action.Ops.Count == 1 && action.Ops[0].Opcode == CardOp.Op.UNDO)
+            {
+                if (_undoList.Count == 0)
+                {
+                    return false;
+                }
+
+                (CardAction move, int score) = _undoList[_undoList.Count - 1];
+                _undoList.RemoveAt(_undoList.Count - 1);
+                for (int i = move.Ops.Count - 1; i >= 0; --i)
+                {
+                    move.Ops[i].Run(true);
+                }
+                Score -= score;
+                _actionList.Add(action);
+                Authority.OnRunAction(move, true, triggerTips);
+                if (move.Tag != 0)
+                {
+                    Authority.OnRunSpecialAction(move.Tag, true);
+                }
+                return true;
+            }
+
+            foreach (CardOp op in action.Ops)
+            {
+                op.Run(false);
+            }
+            // Scored after the ops: the Waste to Stock move is tagged by finding the Waste empty.
+            int oldScore = Score;
+            Score = Math.Clamp(Score + Authority.GetScoreForAction(action), Authority.GetMinScore(), Authority.GetMaxScore());
+            _undoList.Add((action, Score - oldScore));
+            _actionList.Add(action);
+            Authority.OnRunAction(action, false, triggerTips);
+            if (action.Tag != 0)
+            {
+                Authority.OnRunSpecialAction(action.Tag, false);
+            }
+
+            if (!_gameOver && Authority.IsGameWon())
+            {
+                _gameOver = true;
+                // The collapsed list leaves out each UNDO and the move it took back.
+                List<CardAction> collapsed = new List<CardAction>();
+                foreach (CardAction played in _actionList)
+                {
+                    if (played.Ops.Count == 1 && played.Ops[0].Opcode == CardOp.Op.UNDO)
+                    {
+                        collapsed.RemoveAt(collapsed.Count - 1);
+                    }
+                    else
+                    {
+                        collapsed.Add(played);
+                    }
+                }
+                Authority.OnGameOver(new List<CardAction>(_actionList), collapsed);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The host's clock: advances TimePlayed and CurrentTime in whole seconds.
+        /// </summary>
+        virtual public void Tick(double seconds)
+        {
+            _playedTime += seconds;
+            long passed = (long)_playedTime - TimePlayed;
+            TimePlayed += passed;
+            CurrentTime += passed;
+            Authority.Tick(_playedTime);
         }
     }
 }
