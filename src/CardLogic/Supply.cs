@@ -197,20 +197,8 @@ namespace Torrarex.CardLogic
             if (!_gameOver && Authority.IsGameWon())
             {
                 _gameOver = true;
-                // The collapsed list leaves out each UNDO and the move it took back.
-                List<CardAction> collapsed = new List<CardAction>();
-                foreach (CardAction played in _actionList)
-                {
-                    if (played.Ops.Count == 1 && played.Ops[0].Opcode == CardOp.Op.UNDO)
-                    {
-                        collapsed.RemoveAt(collapsed.Count - 1);
-                    }
-                    else
-                    {
-                        collapsed.Add(played);
-                    }
-                }
-                Authority.OnGameOver(new List<CardAction>(_actionList), collapsed);
+                // The moves not taken back are the action list without each UNDO and the move it took back.
+                Authority.OnGameOver(new List<CardAction>(_actionList), _undoList.ConvertAll(entry => entry.Action));
             }
             return true;
         }
