@@ -689,9 +689,9 @@ namespace Torrarex.Solitaire.Klondike
             bool result = false;
             bool.TryParse(CardSupply.GetOption("KlondikeTimer"), out result);
 
-            // The bonus applies only when the timer option parses as true and more than 30 units
-            // were played. Otherwise the result is 0.
-            if (result == true && finalTimer > 30)
+            // The bonus applies only in standard scoring, when the timer option parses as true and
+            // more than 30 units were played. Otherwise the result is 0.
+            if (result == true && finalTimer > 30 && CardSupply.GetOption("Scoring") == STANDARD)
             {
                 return (int)(700000 / Math.Max(1, CardSupply.TimePlayed));
             }
@@ -1210,8 +1210,11 @@ namespace Torrarex.Solitaire.Klondike
         {
             int bonus = GetBonusScore(CardSupply.TimePlayed);
             CardSupply.Score += bonus;
-            // Stores the final score, bonus included, so the next cumulative game starts from it.
-            Supply.CumulativeScore = CardSupply.Score;
+            // Stores a cumulative game's final score so the next cumulative game starts from it.
+            if (CardSupply.GetOption("Scoring") == LAS_VEGAS_CUMULATIVE)
+            {
+                Supply.CumulativeScore = CardSupply.Score;
+            }
         }
 
         private bool IsNumDecksLimited()

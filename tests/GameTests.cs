@@ -52,12 +52,13 @@ namespace Klondike.Tests
         }
 
         [Theory]
-        [InlineData(40, 5 + 700000 / 40)]
-        [InlineData(30, 5)]
-        public void LastCardWinsAndCumulativeScoreCarriesOn(int seconds, int finalScore)
+        [InlineData(Standard, 40, 10 + 700000 / 40, 0)]
+        [InlineData(Standard, 30, 10, 0)]
+        [InlineData(KlondikeAuthority.LAS_VEGAS_CUMULATIVE, 40, 5, 5)]
+        public void LastCardWinsAndCumulativeScoreCarriesOn(string scoring, int seconds, int finalScore, int cumulative)
         {
             Supply.CumulativeScore = 0;
-            KlondikeAuthority authority = Table.Laid(KlondikeAuthority.LAS_VEGAS_CUMULATIVE, "1", "Foundation0 " + Table.Run('C'),
+            KlondikeAuthority authority = Table.Laid(scoring, "1", "Foundation0 " + Table.Run('C'),
                 "Foundation1 " + Table.Run('D'), "Foundation2 " + Table.Run('H'), "Foundation3 " + Table.Run('S', 12), "Tableau0 KS");
             authority.CardSupply.SetOption("KlondikeTimer", "true");
             authority.CardSupply.Tick(seconds);
@@ -69,8 +70,9 @@ namespace Klondike.Tests
             Assert.False(authority.CompletedIceCastle);
             Assert.Equal(finalScore, authority.CardSupply.Score);
 
+            authority.CardSupply.SetOption("Scoring", KlondikeAuthority.LAS_VEGAS_CUMULATIVE);
             Assert.True(authority.Deal());
-            Assert.Equal(finalScore, authority.CardSupply.Score);
+            Assert.Equal(cumulative, authority.CardSupply.Score);
         }
 
         [Fact]
