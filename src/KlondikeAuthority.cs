@@ -335,8 +335,8 @@ namespace Torrarex.Solitaire.Klondike
                 return false;
             }
 
-            CardOp tableauToTableauOp = action.Ops[0];
-            if (action.Ops.Count == 1 && tableauToTableauOp.Opcode == CardOp.Op.UNDO)
+            CardOp op = action.Ops[0];
+            if (action.Ops.Count == 1 && op.Opcode == CardOp.Op.UNDO)
             {
                 return true;
             }
@@ -348,17 +348,17 @@ namespace Torrarex.Solitaire.Klondike
 
             // A lone MOVE_CARD is accepted without checks, so a card dragged and dropped back in
             // place is not refused.
-            if (action.Ops.Count == 1 && tableauToTableauOp.Opcode == CardOp.Op.MOVE_CARD)
+            if (action.Ops.Count == 1 && op.Opcode == CardOp.Op.MOVE_CARD)
             {
                 // This is used if someone drags a card slightly but then drops it back where it was.
                 return true;
             }
 
-            if (tableauToTableauOp.Opcode == CardOp.Op.MOVE)
+            if (op.Opcode == CardOp.Op.MOVE)
             {
-                Pile srcPile = tableauToTableauOp.GetPile(CardOp.eMoveParams.SRC_PILE);
-                Pile destPile = tableauToTableauOp.GetPile(CardOp.eMoveParams.DEST_PILE);
-                int num = tableauToTableauOp.GetNumber(CardOp.eMoveParams.NUM_CARDS);
+                Pile srcPile = op.GetPile(CardOp.eMoveParams.SRC_PILE);
+                Pile destPile = op.GetPile(CardOp.eMoveParams.DEST_PILE);
+                int num = op.GetNumber(CardOp.eMoveParams.NUM_CARDS);
 
                 if (action.Ops.Count == 1)
                 {
@@ -579,8 +579,8 @@ namespace Torrarex.Solitaire.Klondike
                 return 0;
             }
 
-            CardOp tableauToTableauOp = action.Ops[0];
-            if (action.Ops.Count == 1 && tableauToTableauOp.Opcode == CardOp.Op.UNDO)
+            CardOp op = action.Ops[0];
+            if (action.Ops.Count == 1 && op.Opcode == CardOp.Op.UNDO)
             {
                 return 0;
             }
@@ -589,10 +589,10 @@ namespace Torrarex.Solitaire.Klondike
 
 
 
-            if (tableauToTableauOp.Opcode == CardOp.Op.MOVE)
+            if (op.Opcode == CardOp.Op.MOVE)
             {
-                Pile srcPile = tableauToTableauOp.GetPile(CardOp.eMoveParams.SRC_PILE);
-                Pile destPile = tableauToTableauOp.GetPile(CardOp.eMoveParams.DEST_PILE);
+                Pile srcPile = op.GetPile(CardOp.eMoveParams.SRC_PILE);
+                Pile destPile = op.GetPile(CardOp.eMoveParams.DEST_PILE);
 
                 bool standardScoring = CardSupply.GetOption("Scoring") == STANDARD;
                 
