@@ -850,14 +850,14 @@ namespace Torrarex.Solitaire.Klondike
             }
 
             // Move from waste to foundation (Check this before tableau to tableau so multiple waste to foundation moves happen in a row - more interesting)
-            tableau = CardSupply.GetPile(Waste);
+            Pile waste = CardSupply.GetPile(Waste);
             for (int f = 0; f < 4; ++f)
             {
                 foundation = CardSupply.GetPile(Foundation + f);
-                if (FoundationCanTakeCard(foundation, tableau.Top))
+                if (FoundationCanTakeCard(foundation, waste.Top))
                 {
                     CardOp op = new CardOp(CardSupply);
-                    op.Parse(new string[] { "MOVE", tableau.Name, foundation.Name, "1" }, 0);
+                    op.Parse(new string[] { "MOVE", waste.Name, foundation.Name, "1" }, 0);
                     hints.Add(op);
                 }
             }
@@ -903,14 +903,13 @@ namespace Torrarex.Solitaire.Klondike
             }
 
             // Move from waste to tableau
-            tableau = CardSupply.GetPile(Waste);
             for (int d = 0; d < 7; ++d)
             {
                 Pile tabToProcess = CardSupply.GetPile(Tableau + d);
-                if (TableauCanTakeCard(tabToProcess, tableau.Top))
+                if (TableauCanTakeCard(tabToProcess, waste.Top))
                 {
                     CardOp op = new CardOp(CardSupply);
-                    op.Parse(new string[] { "MOVE", tableau.Name, tabToProcess.Name, "1" }, 0);
+                    op.Parse(new string[] { "MOVE", waste.Name, tabToProcess.Name, "1" }, 0);
                     hints.Add(op);
                 }
             }
