@@ -350,7 +350,6 @@ namespace Torrarex.Solitaire.Klondike
             // place is not refused.
             if (action.Ops.Count == 1 && op.Opcode == CardOp.Op.MOVE_CARD)
             {
-                // This is used if someone drags a card slightly but then drops it back where it was.
                 return true;
             }
 
@@ -1083,8 +1082,8 @@ namespace Torrarex.Solitaire.Klondike
                 return MoveState.MOVES_AVAILABLE;
             }
 
-            // The animation check is repeated here, but line 1011 has already returned while an
-            // animation runs.
+            // The animation check is repeated here, but the check above has already returned while
+            // an animation runs.
             if (hint.Opcode == CardOp.Op.NONE && !CardSupply.WaitingForAnimation)
             {
                 return MoveState.NO_MORE_MOVES;
@@ -1111,7 +1110,7 @@ namespace Torrarex.Solitaire.Klondike
             if (OnTip != null)
             {
                 OnTip(this, e);
-        }
+            }
         }
 
         //-------------------------------------------------------------------------------------------------
