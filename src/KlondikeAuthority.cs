@@ -669,10 +669,9 @@ namespace Torrarex.Solitaire.Klondike
         //-------------------------------------------------------------------------------------------------
         virtual public int GetScoreForTimer(long currTimer, long prevTimer)
         {
-            bool result = false;
-            bool.TryParse(CardSupply.GetOption("KlondikeTimer"), out result);
+            bool.TryParse(CardSupply.GetOption("KlondikeTimer"), out bool timerOn);
 
-            if (result == true && CardSupply.GetOption("Scoring") == STANDARD)
+            if (timerOn && CardSupply.GetOption("Scoring") == STANDARD)
             {
                 // Standard timer score is 700000 divided by the current time, with a floor of 1.
                 // Example: a CurrentTime of 350 gives 2000. The timer arguments are not used.
@@ -685,12 +684,11 @@ namespace Torrarex.Solitaire.Klondike
         //-------------------------------------------------------------------------------------------------
         public int GetBonusScore(long finalTimer)
         {
-            bool result = false;
-            bool.TryParse(CardSupply.GetOption("KlondikeTimer"), out result);
+            bool.TryParse(CardSupply.GetOption("KlondikeTimer"), out bool timerOn);
 
             // The bonus applies only in standard scoring, when the timer option parses as true and
             // more than 30 units were played. Otherwise the result is 0.
-            if (result == true && finalTimer > 30 && CardSupply.GetOption("Scoring") == STANDARD)
+            if (timerOn && finalTimer > 30 && CardSupply.GetOption("Scoring") == STANDARD)
             {
                 return (int)(700000 / Math.Max(1, CardSupply.TimePlayed));
             }
@@ -954,7 +952,7 @@ namespace Torrarex.Solitaire.Klondike
                     bool foundNext = false;
                     // Looks for the next card of this foundation's suit inside a tableau column.
                     // The cards above it are hinted as a group to another tableau to uncover it.
-                    CardValue cv = (CardValue)((int)foundStack.Top.Value + 1);
+                    CardValue cv = foundStack.Top.Value + 1;
                     CardSuit cs = foundStack.Top.Suit;
                     for (int tab = 0; tab < 7 && !foundNext; ++tab)
                     {
