@@ -38,7 +38,7 @@ namespace Torrarex.Solitaire.Klondike
         private const string                  Stock  = "Stock";
         private const string                  Waste  = "Waste";
         private const string               Facedown  = "FaceDown";
-        private const int        TagPassthroughdeck  = 1;
+        private const int        TagPassThroughDeck  = 1;
 
         public Supply    CardSupply { get; private set; }
         //-------------------------------------------------------------------------------------------------
@@ -659,7 +659,7 @@ namespace Torrarex.Solitaire.Klondike
                 {
                     // this is a Waste to Stock move and it denotes that the player
                     // has passed through the deck again
-                    action.Tag |= TagPassthroughdeck;
+                    action.Tag |= TagPassThroughDeck;
                 }
             }
 
@@ -1183,7 +1183,7 @@ namespace Torrarex.Solitaire.Klondike
         //-------------------------------------------------------------------------------------------------
         virtual public void OnRunSpecialAction(int tag, bool undo)
         {
-            if ((tag & TagPassthroughdeck) != 0)
+            if ((tag & TagPassThroughDeck) != 0)
             {
                 if (!undo)
                 {
